@@ -1,0 +1,2 @@
+$ErrorActionPreference = 'Stop'
+Expand-Archive -Path (Join-Path $PSScriptRoot 'Bundle.zip') -DestinationPath .

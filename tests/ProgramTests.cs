@@ -47,7 +47,7 @@ namespace CydeNor.Tests
             Run(work, temp);
 
             using var bundle = new ZipArchive(Assembly.LoadFrom(Program).GetManifestResourceStream("CydeNor.Bundle.Bundle.zip"));
-            Assert.All(bundle.Entries, entry => Assert.True(File.Exists(Path.Combine(work, entry.FullName)), entry.FullName));
+            Assert.All(bundle.Entries, entry => Assert.True(Path.Exists(Path.Combine(work, entry.FullName)), entry.FullName));
             Assert.Empty(Directory.GetDirectories(temp));
         }
 

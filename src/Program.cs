@@ -68,6 +68,8 @@ namespace CydeNor
                     // deleted.
                     Console.ReadLine();
                 }
+
+                process.Close();
             }
         }
 
@@ -84,6 +86,7 @@ namespace CydeNor
 
             fileStream.Flush();
             fileStream.Close();
+            stream.Close();
         }
     }
 }

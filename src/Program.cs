@@ -82,7 +82,7 @@ namespace CydeNor
 
             stream.Read(buffer, 0, Convert.ToInt32(stream.Length));
 
-            fileStream.Write(buffer, 0, Convert.ToInt32(buffer.Length - 1));
+            fileStream.Write(buffer, 0, buffer.Length - 1);
 
             fileStream.Flush();
             fileStream.Close();

@@ -12,7 +12,7 @@ namespace CydeNor
             {
                 var folder = CreateTempFolder();
 
-                CopyAndUnzipBundle(folder);
+                CopyBundle(folder);
 
                 KickOffProcess(folder);
 
@@ -39,7 +39,7 @@ namespace CydeNor
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Path.GetRandomFileName())));
         }
 
-        private static void CopyAndUnzipBundle(DirectoryInfo folder)
+        private static void CopyBundle(DirectoryInfo folder)
         {
             // Resource names are built from this class's namespace, so moving Program to another
             // namespace breaks both lookups.
